@@ -1,0 +1,308 @@
+using System;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.IO;
+
+
+namespace MimeVex.Mail.Smtp
+{
+	/// <summary>
+	///  This class contains client methods that allows you to use the .NET Framework Network Stream as an SMTP client. 
+	/// </summary>
+	internal class NotSSL : Socket, ISMTPTransport
+	{
+		#region private/protected
+
+    private NetworkStream stream_;
+    private WriteToLog logger_;
+
+    #endregion
+
+    #region public
+		
+    public NotSSL() : base( System.Net.Sockets.AddressFamily.InterNetwork, 
+                            System.Net.Sockets.SocketType.Stream, 
+                            System.Net.Sockets.ProtocolType.Tcp ) 
+    {
+      logger_ = null;
+    }
+	
+
+    public NotSSL(ProtocolType pt) : base( System.Net.Sockets.AddressFamily.InterNetwork, 
+                                           System.Net.Sockets.SocketType.Stream, 
+                                           pt ) 
+    {
+      logger_ = null;
+    }
+
+
+    public int ActiveProtocol(int i)
+    {
+      return 1;
+    }
+
+
+    public long connect(string server, int port)
+    {
+      IPEndPoint endpt = null;
+
+      if( isIpAddress(server) == true )
+      {
+        try
+        {
+          endpt = new IPEndPoint(IPAddress.Parse(server), port);
+        }
+        catch( Exception )
+        {
+          throw new SMTPInnerException("DNS Error IP to EndPoint");
+        }
+      }
+      else
+      {
+        try
+        {
+          IPHostEntry hostent = Dns.GetHostByName( server );
+
+          if( hostent == null )
+          {
+            if( logger_ != null )
+            {
+              logger_("DNS Error GetHostByName\r\n");
+            }
+          
+            throw new SMTPInnerException("DNS Error GetHostByName");
+          }
+
+          endpt = new IPEndPoint(hostent.AddressList[0], port);
+        }
+        catch( Exception )
+        {
+          throw new SMTPInnerException("DNS Error GetHostByName");
+        }
+      }
+
+      if( endpt == null )
+      {
+        if( logger_ != null )
+        {
+          logger_("IPEndPoint error. \r\n");
+        }
+
+        throw new SMTPInnerException("Error invalid IPEndPoint.");
+      }
+
+      try 
+      {
+        // connect
+        Connect(endpt);
+        stream_ = new NetworkStream(this);
+      }
+      catch( Exception )
+      {
+        if( logger_ != null )
+        {
+          logger_("Error connecting to server " + server);
+        }
+              
+        throw new SMTPInnerException("Error connecting to server " + server);
+      }
+
+      return 0;
+    }
+
+
+    /// <summary>
+    /// 
+    /// Flushes NetworkStream ( not flushable really ).
+    /// 
+    /// </summary>
+    public void Flush()
+    {
+      // flush it
+      if( stream_ != null )
+      {
+        stream_.Flush();
+      }
+    }
+
+
+    public StreamReader getReader()
+    {
+      return new StreamReader( stream_, System.Text.Encoding.GetEncoding("KOI8-R") );
+    }
+
+    public int GetTimeoutValue()
+    {
+      return Convert.ToInt32( this.GetSocketOption(SocketOptionLevel.Socket, SocketOptionName.SendTimeout) );
+    }
+    
+    public bool IsConnected()
+    {
+      return Connected;
+    }
+    private bool isIpAddress(string name)
+    {
+      for (int i1 = 0; i1 != name.Length; i1++)
+      {
+        if (char.IsLetter(name, i1) && (name[i1] != '.'))
+        {
+          return false;
+        }
+      }
+      return true;
+    }
+
+
+    void ISMTPTransport.Close() 
+    { 
+      base.Close();
+    }
+
+    int ISMTPTransport.Receive(byte[] buffer1, int num1, SocketFlags flags1) 
+    { 
+      return base.Receive(buffer1, num1, flags1); 
+    }
+
+    void ISMTPTransport.Shutdown(SocketShutdown shutdown1) 
+    { 
+      base.Shutdown(shutdown1); 
+    }
+
+    public int recv(ref string a, int b)
+    {
+      if( Connected != true )
+      {
+        throw new SMTPInnerException("Socket not connected. Either you did not call connect or the connection was closed.");
+      }
+
+      StreamReader ns = null;
+      try
+      {
+        // create a small buffer to allow for crlf's
+        StringBuilder sb = new StringBuilder( (int)(b * 1.5) );
+
+        ns = new StreamReader( stream_ );
+
+        // read in data line by line.
+        string line = ns.ReadLine();
+        if( line == null )
+        {
+          throw new SMTPInnerException("Error receiving data from socket. ");
+        }
+
+        // check for preinitial crlf
+        if( line.Length <= 0 )
+        {
+          line = ns.ReadLine();
+        }
+
+        while( true )
+        {
+          sb.Append( line );
+          sb.Append( "\r\n" );
+
+          // MULTI
+          if( (line.Length > 3) && (line.Substring(3, 1) == "-") )
+          {
+            // get next line
+            line = ns.ReadLine();
+          }
+          else // we are done
+          { 
+            a = sb.ToString();
+            if( logger_ != null )
+            {
+              logger_( a );
+            }
+
+            break;
+          }
+        }
+      }
+      catch( Exception e )
+      {
+        if( logger_ != null )
+        {
+          logger_( "Error receiving data from socket. " + e.ToString() );
+        }
+
+        throw new SMTPInnerException("Error receiving data from socket.");
+      } 
+
+      return 0;
+    }
+
+
+    public long send( string a, bool b )
+    {
+      return send( a, b, System.Text.Encoding.ASCII );
+    }
+
+    public long send( byte[] a, int b)
+    {
+      try 
+      {
+        // write it
+        return Send(a, b, 0);
+      }
+      catch( Exception e )
+      {
+        if( logger_ != null )
+        {
+          logger_("Error sending data to socket. " + e.ToString());
+        }
+
+        throw e;
+      }    
+    }
+    
+    public long send(string a, bool bLog, Encoding c)
+    {
+      if( Connected != true )
+      {
+        throw new SMTPInnerException("Socket not connected. Either you did not call connect or the connection was closed.");
+      }
+
+      try 
+      {
+        // get the bytes
+        byte[] bar = c.GetBytes(a.ToCharArray());
+        if( logger_ != null )
+        {
+          if( bLog == true ) logger_(a);
+        }
+
+        // write it
+        return Send(bar, 0, bar.Length, 0);
+      }
+      catch( Exception e )
+      {
+        if( logger_ != null )
+        {
+          logger_("Error sending data to socket. " + e.ToString());
+        }
+
+        throw new SMTPInnerException( "Error writing to socket." );
+      }
+    }
+
+    public void SetTimeoutValue(int t)
+    {
+      SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReceiveTimeout, t);
+      SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.SendTimeout, t);
+    }
+    
+    public void SetWriteToLog( object l )
+    {
+      logger_ = (WriteToLog)l;
+    }
+
+    public bool StartedTLS()
+    {
+      return false;
+    }
+    #endregion
+  }
+
+}
