@@ -4,4 +4,5 @@
 set -euo pipefail
 cd "$(dirname "$0")/.."
 export MONO_IOMAP=all
+bash tests/servers/start.sh
 xvfb-run -a -s "-screen 0 1024x768x24" dotnet test Security.sln "$@"

@@ -102,9 +102,9 @@ namespace MimeVex.Common.EmailChecker {
 			DnsClient client=new DnsClient(dnsServerAddress);
 		
 			DnsMessage dnsQuery=new DnsMessage();
-			dnsQuery.OpCode=DnsOpCode.Query;
+			dnsQuery.OpCode=(int) DnsMessage.OpCodes.Query;
 			dnsQuery.RecursionDesired=true;
-			dnsQuery.DnsQuestions.Add(new DnsQuestion(domainName, (ushort) ResourceRecordType.A, (ushort) ResourceRecordClass.IN));
+			dnsQuery.DnsQuestions.Add(new DnsQuestion(domainName, (ushort) DnsQuestion.QTypes.A, (ushort) DnsQuestion.QClasses.IN));
 
 			client.ReceiveTimeout=timeout;
 			client.Send(dnsQuery);
@@ -113,7 +113,7 @@ namespace MimeVex.Common.EmailChecker {
 
 			// Only a successful response code counts; a success with no A answers returns an empty
 			// list.
-			if (dnsReply.ResponseCode!=DnsResponseCode.Success) {
+			if (dnsReply.ResponseCode!=(int) DnsMessage.ResponseCodes.NoError) {
 				throw new EmailCheckerException("The DNS response returned error code "+dnsReply.ResponseCode);
 			}
 
@@ -243,16 +243,16 @@ namespace MimeVex.Common.EmailChecker {
 			DnsClient client=new DnsClient(dnsServerAddress);
 		
 			DnsMessage dnsQuery=new DnsMessage();
-			dnsQuery.OpCode=DnsOpCode.Query;
+			dnsQuery.OpCode=(int) DnsMessage.OpCodes.Query;
 			dnsQuery.RecursionDesired=true;
-			dnsQuery.DnsQuestions.Add(new DnsQuestion(domainName, (ushort) ResourceRecordType.MX, (ushort) ResourceRecordClass.IN));
+			dnsQuery.DnsQuestions.Add(new DnsQuestion(domainName, (ushort) DnsQuestion.QTypes.MX, (ushort) DnsQuestion.QClasses.IN));
 
 			client.ReceiveTimeout=timeout;
 			client.Send(dnsQuery);
 
 			DnsMessage dnsReply=client.Receive();
 
-			if (dnsReply.ResponseCode!=DnsResponseCode.Success) {
+			if (dnsReply.ResponseCode!=(int) DnsMessage.ResponseCodes.NoError) {
 				throw new EmailCheckerException("The DNS response returned error code "+dnsReply.ResponseCode);
 			}
 

@@ -1,0 +1,93 @@
+namespace MimeVex.Common.Dns
+{
+    using System.Text;
+    /// <summary>
+    /// A domain name. On the wire it is a run of length-prefixed labels ended by a zero byte, or
+    /// ended by a two-byte compression pointer to an earlier name in the same message.
+    /// </summary>
+    public class DnsName
+    {
+        private string name;
+        public DnsName()
+        {
+        }
+        public DnsName(string name)
+        {
+            this.name = name;
+        }
+        /// <summary>
+        /// bytes must hold the whole message, since pointers count from its first byte. index and
+        /// count move only past the bytes of this name: up to its zero byte or its first pointer.
+        /// </summary>
+        public DnsName(byte[] bytes, ref int index, ref int count)
+        {
+            var sb = new StringBuilder();
+            int position = index;
+            bool jumped = false;
+            while (true)
+            {
+                int length = bytes[position];
+                if ((length & 0xC0) == 0xC0)
+                {
+                    if (!jumped)
+                    {
+                        index += 2;
+                        count -= 2;
+                    }
+                    jumped = true;
+                    position = ((length & 0x3F) << 8) | bytes[position + 1];
+                    continue;
+                }
+                if (!jumped)
+                {
+                    index += length + 1;
+                    count -= length + 1;
+                }
+                if (length == 0)
+                {
+                    break;
+                }
+                if (sb.Length > 0)
+                {
+                    sb.Append('.');
+                }
+                sb.Append(Encoding.ASCII.GetString(bytes, position + 1, length));
+                position += length + 1;
+            }
+            this.name = sb.ToString();
+        }
+        /// <summary>
+        /// Each dot-separated label with its length byte, then the zero byte; no compression.
+        /// </summary>
+        public byte[] ToByteArray()
+        {
+            var bytes = new System.Collections.Generic.List<byte>();
+            foreach (string label in (this.name ?? "").Split('.'))
+            {
+                if (label.Length == 0)
+                {
+                    continue;
+                }
+                bytes.Add((byte)label.Length);
+                bytes.AddRange(Encoding.ASCII.GetBytes(label));
+            }
+            bytes.Add(0);
+            return bytes.ToArray();
+        }
+        public override string ToString()
+        {
+            return this.name;
+        }
+        public string Name
+        {
+            get
+            {
+                return this.name;
+            }
+            set
+            {
+                this.name = value;
+            }
+        }
+    }
+}

@@ -1,0 +1,66 @@
+using System.Net;
+using System.Net.Sockets;
+using MimeVex.Common.EmailChecker;
+using Xunit;
+
+namespace Security.Tests.Common
+{
+    public class EmailCheckerTests
+    {
+        [Fact]
+        public void TheServerAcceptsAKnownMailboxAndRefusesAnUnknownOne()
+        {
+            var server = new MailServer(IPAddress.Parse(Servers.Mail)) { FromEmailAddress = "checker@example.org" };
+            Assert.True(server.IsValidEmailAddress("smtp@example.test"));
+            Assert.Contains("MAIL FROM:<checker@example.org>", server.SmtpTranscript);
+            Assert.False(new MailServer(new IPEndPoint(IPAddress.Parse(Servers.Mail), 25)).IsValidEmailAddress("nobody@example.test"));
+            var byName = new MailServer("localhost");
+            Assert.False(byName.IsValidEmailAddress("nobody@example.test"));
+            Assert.Contains("RCPT TO:<nobody@example.test>\r\n550", byName.SmtpTranscript);
+            Assert.EndsWith("221 2.0.0 Bye\r\n", byName.SmtpTranscript);
+        }
+
+        [Fact]
+        public void AServerThatDoesNotAnswerRaisesAfterTheTimeout()
+        {
+            var silent = new TcpListener(IPAddress.Loopback, 0);
+            silent.Start();
+            try
+            {
+                var server = new MailServer((IPEndPoint)silent.LocalEndpoint) { Timeout = 300 };
+                Assert.Throws<EmailCheckerException>(() => server.IsValidEmailAddress("smtp@example.test"));
+                Assert.Null(server.SmtpTranscript);
+            }
+            finally
+            {
+                silent.Stop();
+            }
+        }
+
+        [Fact]
+        public void MailboxesSplitIntoTheirParts()
+        {
+            var named = new Mailbox("Joe Q. Public <joe.public@example.test>");
+            Assert.Equal("Joe Q. Public", named.DisplayName);
+            Assert.Equal("joe.public", named.LocalPart);
+            Assert.Equal("example.test", named.DomainName);
+            var plain = new Mailbox("joe@example.test");
+            Assert.Null(plain.DisplayName);
+            Assert.Equal("joe", plain.LocalPart);
+            Assert.Equal("example.test", plain.DomainName);
+            Assert.Equal("joe@example.test", Mailbox.StripComments(" joe@example.test (Joe) "));
+        }
+
+        [Theory]
+        [InlineData("@example.test", "The local part is missing.")]
+        [InlineData("jo\"e@example.test", "The local part contains an invalid character.")]
+        [InlineData("joe@", "The domain name is missing.")]
+        [InlineData("joe@exa(mple", "The domain name contains an invalid character.")]
+        [InlineData("example.test", "A local part, @, and a domain were expected.")]
+        [InlineData("Joe <joe@example.test", "An angle address was expected.")]
+        public void BadAddressesRaise(string address, string message)
+        {
+            Assert.Equal(message, Assert.Throws<EmailCheckerException>(() => new Mailbox(address)).Message);
+        }
+    }
+}
