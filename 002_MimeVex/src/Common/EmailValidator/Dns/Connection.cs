@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using DnsTypes = MimeVex.Common.Dns.DnsQuestion.QTypes;
 using System.Net;
 using System.Net.Sockets;
 using System.Management;
