@@ -15,6 +15,9 @@ namespace MimeVex.Mail.Smtp
 		#region private/protected
 
     private NetworkStream stream_;
+    // One reader for the whole connection: a reader made per reply would drop the replies it read
+    // ahead, as pipelined replies arrive together.
+    private StreamReader reader_;
     private WriteToLog logger_;
 
     #endregion
@@ -97,6 +100,7 @@ namespace MimeVex.Mail.Smtp
         // connect
         Connect(endpt);
         stream_ = new NetworkStream(this);
+        reader_ = new StreamReader(stream_);
       }
       catch( Exception )
       {
@@ -182,7 +186,7 @@ namespace MimeVex.Mail.Smtp
         // create a small buffer to allow for crlf's
         StringBuilder sb = new StringBuilder( (int)(b * 1.5) );
 
-        ns = new StreamReader( stream_ );
+        ns = reader_;
 
         // read in data line by line.
         string line = ns.ReadLine();

@@ -357,7 +357,7 @@ namespace MimeVex.Mail.Smtp
 					else if(opt.ReturnFlags == DSNReturnFlags.Message)
 						sb.Append("RET=FULL");
 				
-					if(opt.ReturnFlags == DSNReturnFlags.Default && opt.DSNID.Length > 0)
+					if(opt.ReturnFlags != DSNReturnFlags.Default && opt.DSNID.Length > 0)
 						sb.Append(" ");
 
 					if(opt.DSNID.Length > 0)
@@ -392,15 +392,14 @@ namespace MimeVex.Mail.Smtp
 			if(opt.Pipelining && this.g_)
 			{
 				this.proto_.Flush();
-				// The first reply belongs to MAIL FROM, then one per recipient; the loop starting
-				// at 1 reads count-1 more replies.
+				// The first reply belongs to MAIL FROM, then one per recipient.
 				this.proto_.recv(ref result, 1500);
 				if(! result.StartsWith("250"))
 					throw new SMTPInnerException(result);
 
 				int i1;
 				int count = l.Recipients.Count;
-				for(i1 = 1; i1 < count; i1++)
+				for(i1 = 0; i1 < count; i1++)
 				{
 					proto_.recv(ref result, 1500);
 					if(! result.StartsWith("250"))
