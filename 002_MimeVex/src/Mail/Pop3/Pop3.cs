@@ -422,7 +422,7 @@ namespace MimeVex.Mail.Pop3
       string uid;
       try 
       {
-        uid = response_.Split(' ')[2];
+        uid = response_.Split(' ')[2].Trim();
       }
       catch(Exception e) 
       {

@@ -1,0 +1,55 @@
+using MimeVex.Mail.Smtp;
+
+namespace MimeVex.Mail.Pop3
+{
+  /// <summary>
+  /// 
+  /// The POP3 transport over a plain socket: the SMTP one, with its errors raised as
+  /// POP3InnerException and its log handed to the POP3 client.
+  /// 
+  /// </summary>
+  internal class NotSSL : MimeVex.Mail.Smtp.NotSSL, IPOP3Transport
+  {
+    long IPOP3Transport.connect(string server, int port)
+    {
+      try
+      {
+        return connect(server, port);
+      }
+      catch( SMTPInnerException e )
+      {
+        throw new POP3InnerException(e.Message, e);
+      }
+    }
+
+    int IPOP3Transport.recv(ref string str, int size)
+    {
+      try
+      {
+        return recv(ref str, size);
+      }
+      catch( SMTPInnerException e )
+      {
+        throw new POP3InnerException(e.Message, e);
+      }
+    }
+
+    long IPOP3Transport.send(string str, bool log)
+    {
+      try
+      {
+        return send(str, log);
+      }
+      catch( SMTPInnerException e )
+      {
+        throw new POP3InnerException(e.Message, e);
+      }
+    }
+
+    void IPOP3Transport.SetWriteToLog(object log)
+    {
+      WriteToLog pop3Log = (WriteToLog)log;
+      SetWriteToLog(new MimeVex.Mail.Smtp.WriteToLog(str => pop3Log(str)));
+    }
+  }
+}
