@@ -28,9 +28,33 @@ namespace MimeVex.Mail.Common
 				return pArray.Count;
 			}
 		}
+		/// <summary>
+		/// One table: a column per public property of the items' class (the type the collection's
+		/// indexer gives), a row per item.
+		/// </summary>
 		public System.Data.DataSet GetAsDataSet()
 		{
-			return null;
+			System.Reflection.PropertyInfo indexer = GetType().GetProperty("Item", new System.Type[] { typeof(int) });
+			System.Type type = indexer != null ? indexer.PropertyType : typeof(object);
+			System.Data.DataTable table = new System.Data.DataTable(type.Name);
+			ArrayList properties = new ArrayList();
+			foreach(System.Reflection.PropertyInfo p in type.GetProperties())
+			{
+				if(p.GetIndexParameters().Length > 0)
+					continue;
+				properties.Add(p);
+				table.Columns.Add(p.Name, System.Nullable.GetUnderlyingType(p.PropertyType) ?? p.PropertyType);
+			}
+			foreach(object item in pArray)
+			{
+				System.Data.DataRow row = table.NewRow();
+				foreach(System.Reflection.PropertyInfo p in properties)
+					row[p.Name] = p.GetValue(item, null) ?? System.DBNull.Value;
+				table.Rows.Add(row);
+			}
+			System.Data.DataSet set = new System.Data.DataSet();
+			set.Tables.Add(table);
+			return set;
 		}
 		// Return an IEnumerator compatible object (we implement
 		// IEnumerator so we'll just return ourselves)

@@ -1,3 +1,5 @@
+using MimeVex.Mail.Common;
+
 namespace MimeVex.Mail.Imap
 {
 	/// <summary> 
