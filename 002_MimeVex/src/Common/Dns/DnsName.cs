@@ -38,12 +38,15 @@ namespace MimeVex.Common.Dns
                     position = ((length & 0x3F) << 8) | bytes[position + 1];
                     continue;
                 }
+                // A length byte that is neither a label (below 64) nor a pointer ends the name, as
+                // the zero byte does.
+                int size = length < 64 ? length : 0;
                 if (!jumped)
                 {
-                    index += length + 1;
-                    count -= length + 1;
+                    index += size + 1;
+                    count -= size + 1;
                 }
-                if (length == 0)
+                if (size == 0)
                 {
                     break;
                 }
@@ -51,8 +54,8 @@ namespace MimeVex.Common.Dns
                 {
                     sb.Append('.');
                 }
-                sb.Append(Encoding.ASCII.GetString(bytes, position + 1, length));
-                position += length + 1;
+                sb.Append(Encoding.ASCII.GetString(bytes, position + 1, size));
+                position += size + 1;
             }
             this.name = sb.ToString();
         }

@@ -33,14 +33,8 @@ namespace MimeVex.Common.EmailValidator.Dns
 			packShort(0);
 			packShort(0);
 			packShort(0);
-			foreach(string label in name.Split('.'))
-			{
-				if(label.Length==0) continue;
-				output.WriteByte((byte)label.Length);
-				byte[] bytes=Encoding.ASCII.GetBytes(label);
-				output.Write(bytes, 0, bytes.Length);
-			}
-			output.WriteByte(0);
+			byte[] nameBytes=new MimeVex.Common.Dns.DnsName(name).ToByteArray();
+			output.Write(nameBytes, 0, nameBytes.Length);
 			packShort(type);
 			packShort(cls);
 		}
@@ -115,28 +109,13 @@ namespace MimeVex.Common.EmailValidator.Dns
 
 		/// <summary>
 		/// Appends the name at pos to sb, following compression pointers, and returns the position
-		/// just after the name where it starts. A length byte that is neither a label (below 64)
-		/// nor a pointer ends the name.
+		/// just after the name where it starts.
 		/// </summary>
 		public int uncompress(int pos, StringBuilder sb)
 		{
-			int end=-1;
-			while(pos < data.Length)
-			{
-				int length=data[pos];
-				if((length & 0xC0)==0xC0)
-				{
-					if(end==-1) end=pos+2;
-					pos=((length & 0x3F) << 8) | data[pos+1];
-					continue;
-				}
-				pos++;
-				if(length==0 || length >= 64) break;
-				if(sb.Length > 0) sb.Append('.');
-				sb.Append(Encoding.ASCII.GetString(data, pos, Math.Min(length, data.Length-pos)));
-				pos+=length;
-			}
-			return end==-1 ? pos : end;
+			int count=data.Length-pos;
+			sb.Append(new MimeVex.Common.Dns.DnsName(data, ref pos, ref count).Name);
+			return pos;
 		}
 	}
 }
