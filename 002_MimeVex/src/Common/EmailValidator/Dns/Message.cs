@@ -15,8 +15,6 @@ namespace MimeVex.Common.EmailValidator.Dns
 		/// </summary>
 		public const int CLASS_IN=1;
 
-		private const int TYPE_MX=15;
-
 		private MemoryStream output;
 		private byte[] data;
 		private ArrayList answers=new ArrayList();
@@ -64,7 +62,7 @@ namespace MimeVex.Common.EmailValidator.Dns
 				int dataLength=getShort(pos+8);
 				pos+=10;
 				Resource r;
-				if(type==TYPE_MX)
+				if(type==(int)MimeVex.Common.Dns.DnsQuestion.QTypes.MX)
 					r=new MimeVex.Common.EmailValidator.Communication.MailExchange(name.ToString(), type, cls, ttl);
 				else
 					r=new Resource(name.ToString(), type, cls, ttl);
