@@ -162,14 +162,14 @@ namespace JalmeRix.AutoUpdate
                     directory = "";
                     if (local.IndexOf(@"\") != -1)
                     {
-                        // Only the part up to and including the first separator is kept. For
-                        // example, "lib\x\a.dll" gives "lib\". A backslash is checked before a
+                        // The part up to and including the last separator is kept. For
+                        // example, "lib\x\a.dll" gives "lib\x\". A backslash is checked before a
                         // forward slash.
-                        directory = local.Substring(0, local.IndexOf(@"\") + 1);
+                        directory = local.Substring(0, local.LastIndexOf(@"\") + 1);
                     }
                     else if (local.IndexOf("/") != -1)
                     {
-                        directory = local.Substring(0, local.IndexOf("/") + 1);
+                        directory = local.Substring(0, local.LastIndexOf("/") + 1);
                     }
                     #region 判断并创建文件夹
                     if (directory != "" && !Directory.Exists(ResolveWithin(Application.StartupPath, directory)))

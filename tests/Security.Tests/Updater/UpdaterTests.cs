@@ -82,12 +82,17 @@ namespace Security.Tests.Updater
         {
             Update("a.txt", "A");
             Update("b.dll", "B");
-            Update("list.xml", "<list><item File=\"a.txt\" Local=\"a.txt\" /><item File=\"b.dll\" Local=\"lib\\b.dll\" /></list>");
+            Update("c.dll", "C");
+            Update("d.dll", "D");
+            Update("list.xml", "<list><item File=\"a.txt\" Local=\"a.txt\" /><item File=\"b.dll\" Local=\"lib\\b.dll\" />" +
+                "<item File=\"c.dll\" Local=\"plugins\\x\\c.dll\" /><item File=\"d.dll\" Local=\"plugins/y/z/d.dll\" /></list>");
             var windows = Start();
             Assert.Contains("恭喜，您的软件已经升级到最新版本！", windows.Keys);
             Assert.Contains("启动软件", windows.Keys);
             Assert.Equal("A", File.ReadAllText(Path.Combine(app, "a.txt")));
             Assert.Equal("B", File.ReadAllText(Path.Combine(app, "lib", "b.dll")));
+            Assert.Equal("C", File.ReadAllText(Path.Combine(app, "plugins", "x", "c.dll")));
+            Assert.Equal("D", File.ReadAllText(Path.Combine(app, "plugins", "y", "z", "d.dll")));
             Thread.Sleep(1500);
             Assert.Empty(Directory.GetFiles(Path.Combine(app, "update")));
         }
