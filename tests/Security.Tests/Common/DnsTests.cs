@@ -49,6 +49,7 @@ namespace Security.Tests.Common
             var client = new DnsClient(IPAddress.Parse(Servers.Dns)) { ReceiveTimeout = 5000 };
             var query = new DnsMessage { Identifier = 77, RecursionDesired = true };
             query.DnsQuestions.Add(new DnsQuestion("mail.test", (ushort)DnsQuestion.QTypes.MX, (ushort)DnsQuestion.QClasses.IN));
+            Assert.StartsWith("Request: id=77, opcode=0, rd=1" + Environment.NewLine, query.ToString());
             client.Send(query);
             DnsMessage reply = client.Receive();
             Assert.True(reply.Response);

@@ -48,12 +48,18 @@ namespace Security.Tests.Common
             Assert.Null(plain.DisplayName);
             Assert.Equal("joe", plain.LocalPart);
             Assert.Equal("example.test", plain.DomainName);
+            Assert.Equal("a+b-c/d=e", new Mailbox("a+b-c/d=e@example.test").LocalPart);
+            Assert.Equal("first.last", new Mailbox("first.last@example.test").LocalPart);
             Assert.Equal("joe@example.test", Mailbox.StripComments(" joe@example.test (Joe) "));
+            Assert.Equal("joe@example.test", Mailbox.StripComments("joe (home) @example.test (work)"));
+            Assert.Equal("joe@example.test", Mailbox.StripComments("(a) joe@example.test (b)"));
         }
 
         [Theory]
         [InlineData("@example.test", "The local part is missing.")]
         [InlineData("jo\"e@example.test", "The local part contains an invalid character.")]
+        [InlineData("jo,e@example.test", "The local part contains an invalid character.")]
+        [InlineData("joe@exa,mple.test", "The domain name contains an invalid character.")]
         [InlineData("joe@", "The domain name is missing.")]
         [InlineData("joe@exa(mple", "The domain name contains an invalid character.")]
         [InlineData("example.test", "A local part, @, and a domain were expected.")]

@@ -57,7 +57,10 @@ namespace Security.Tests.Common
             using (var silent = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
             {
                 var connection = new Connection("127.0.0.1", ((IPEndPoint)silent.Client.LocalEndPoint).Port);
+                connection.SetTimeout(200);
+                var clock = System.Diagnostics.Stopwatch.StartNew();
                 Assert.Throws<DnsException>(() => connection.GetRecords("mail.test", DnsTypes.MX));
+                Assert.InRange(clock.ElapsedMilliseconds, 200, 2500);
             }
         }
     }

@@ -230,7 +230,7 @@ namespace MimeVex.Common.Dns
             }
             else
             {
-                sb.AppendFormat("rd={0}",
+                sb.AppendFormat(", rd={0}",
                     this.flags[recursionDesired]);
             }
             sb.Append(Environment.NewLine);

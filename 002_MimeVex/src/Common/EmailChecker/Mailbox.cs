@@ -18,14 +18,12 @@ namespace MimeVex.Common.EmailChecker {
 		}
 
 		private bool IsAText(string text) {
-			// Inside the class "+-/" is a range, so every character from '+' to '/' counts as
-			// allowed, including ',' and '.'.
-			Regex re=new Regex(@"[^0-9a-zA-Z!#$%&'*+-/=?^_`{|}~]");
+			Regex re=new Regex(@"[^0-9a-zA-Z!#$%&'*+\-/=?^_`{|}~]");
 			return !re.Match(text).Success;
 		}
 
 		private bool IsDotAtomText(string text) {
-			Regex re=new Regex(@"[^0-9a-zA-Z!#$%&'*+-/=?^_`{|}~.]");
+			Regex re=new Regex(@"[^0-9a-zA-Z!#$%&'*+\-/=?^_`{|}~.]");
 			return !re.Match(text).Success;
 		}
 
@@ -152,9 +150,7 @@ namespace MimeVex.Common.EmailChecker {
 			Regex re;
 			String result=text;
 
-			// Greedy, so "a (x) b (y) c" removes everything from the first '(' to the last ')',
-			// leaving "ac".
-			re=new Regex(@"[ \t\r\n]*\(.*\)[ \t\r\n]*");
+			re=new Regex(@"[ \t\r\n]*\(.*?\)[ \t\r\n]*");
 			result=re.Replace(result, String.Empty);
 
 			re=new Regex(@"^[ \t\r\n]*");

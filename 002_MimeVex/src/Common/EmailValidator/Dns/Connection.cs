@@ -246,8 +246,7 @@ namespace MimeVex.Common.EmailValidator.Dns {
 			int currentServer=0;
 			IPEndPoint rmtDevice=GetServer();
 			Socket s=new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
-			// The receive timeout is always 3000 ms; m_timeout is not applied here.
-			s.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReceiveTimeout, 3000);
+			s.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReceiveTimeout, m_timeout);
 			int x=SmartSend(s, query.getData(),rmtDevice);
 			if (s.Connected) 
 			{
