@@ -1,7 +1,11 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Text;
+using System.Text.RegularExpressions;
+using System.Threading;
 using MimeVex.Mail.Encryption.Security.Cryptography;
 using MimeVex.Mail.Message.Build;
 using MimeVex.Mail.Smtp;
@@ -23,7 +27,7 @@ namespace Security.Tests.Mail
         private static SMTP Client(SMTPAuthMode mode = SMTPAuthMode.None, string password = Servers.Password)
         {
             var smtp = new SMTP();
-            smtp.SMTPServers.Add(Servers.Mail, 25, 30, mode, To, password);
+            smtp.SMTPServers.Add(Servers.Mail, 25, 30000, mode, To, password);
             return smtp;
         }
 
@@ -47,17 +51,58 @@ namespace Security.Tests.Mail
             Assert.ThrowsAny<Exception>(() => Client(mode, "wrong").Send(new EmailMessage(To, To, "auth", "body", BodyPartFormat.Plain)));
         }
 
-        [Fact]
-        public void PipelinedSendingWithDsnDeliversToEachRecipient()
+        /// <summary>What follows the recipient in the first RCPT TO for it after the given MAIL FROM text.</summary>
+        private static string RcptParameters(string log, string mailFrom, string recipient)
         {
-            string one = Guid.NewGuid().ToString("N"), two = Guid.NewGuid().ToString("N");
-            Client().Send(new EmailMessage(To, "sender@example.org", "one", "body", BodyPartFormat.Plain), one, DSNNotifyFlags.Success, DSNReturnFlags.Header, true);
-            Client().Send(new EmailMessage(To + ", " + Other, "sender@example.org", "two", "body", BodyPartFormat.Plain), two, DSNNotifyFlags.Failure, DSNReturnFlags.Message, true);
-            Assert.Equal(2, Servers.Delivered("smtp", 2).Length);
+            return Regex.Match(log, Regex.Escape(mailFrom) + ".*?RCPT TO:<" + Regex.Escape(recipient) + ">([^\n]*)", RegexOptions.Singleline).Groups[1].Value;
+        }
+
+        [Fact]
+        public void DsnParametersReachTheServerInThePipelinedAndThePlainPath()
+        {
+            string one = Guid.NewGuid().ToString("N"), two = Guid.NewGuid().ToString("N"), three = Guid.NewGuid().ToString("N");
+            Client().Send(new EmailMessage(To, "sender@example.org", "one", "body", BodyPartFormat.Plain), one, DSNNotifyFlags.Success | DSNNotifyFlags.Failure, DSNReturnFlags.Header, false);
+            Client().Send(new EmailMessage(To + ", " + Other, "sender@example.org", "two", "body", BodyPartFormat.Plain), two, DSNNotifyFlags.Never, DSNReturnFlags.Message, true);
+            Client().Send(new EmailMessage(To, "sender@example.org", "three", "body", BodyPartFormat.Plain), three, DSNNotifyFlags.Default, DSNReturnFlags.Default, true);
+            Assert.Equal(3, Servers.Delivered("smtp", 3).Length);
             Assert.Contains("Subject: two", Servers.Delivered("other", 1)[0]);
             string log = File.ReadAllText("/tmp/security-tests/postfix.log");
-            Assert.Contains("MAIL FROM:<sender@example.org> RET=HDRS ENVID=" + one, log);
-            Assert.Contains("MAIL FROM:<sender@example.org> RET=FULL ENVID=" + two, log);
+            Assert.Equal(" NOTIFY=SUCCESS,FAILURE", RcptParameters(log, "MAIL FROM:<sender@example.org> RET=HDRS ENVID=" + one, To));
+            Assert.Equal(" NOTIFY=NEVER", RcptParameters(log, "MAIL FROM:<sender@example.org> RET=FULL ENVID=" + two, Other));
+            Assert.Equal("", RcptParameters(log, "MAIL FROM:<sender@example.org> ENVID=" + three, To));
+        }
+
+        [Fact]
+        public void OnlyTheFirstServerIsUsedAndResetAndDisposeEndCleanly()
+        {
+            var smtp = new SMTP(Servers.Mail);
+            smtp.SMTPServers.Add(Servers.Mail);
+            smtp.Send(new EmailMessage(To, "sender@example.org", "once", "body", BodyPartFormat.Plain));
+            Servers.Delivered("smtp", 1);
+            smtp.Reset();
+            Assert.Equal(0, smtp.SMTPServers.Count);
+            using (var connected = new SMTP(Servers.Mail)) connected.Connect();
+            Thread.Sleep(1000);
+            Assert.Single(Servers.Delivered("smtp", 1));
+        }
+
+        [Fact]
+        public void AServerThatNeverGreetsFailsAfterItsTimeoutInMilliseconds()
+        {
+            var silent = new TcpListener(IPAddress.Loopback, 0);
+            silent.Start();
+            try
+            {
+                var smtp = new SMTP();
+                smtp.SMTPServers.Add(Servers.Mail, ((IPEndPoint)silent.LocalEndpoint).Port, 2000);
+                var clock = System.Diagnostics.Stopwatch.StartNew();
+                Assert.ThrowsAny<Exception>(() => smtp.Connect());
+                Assert.InRange(clock.ElapsedMilliseconds, 1500, 10000);
+            }
+            finally
+            {
+                silent.Stop();
+            }
         }
 
         [Fact]
@@ -142,7 +187,7 @@ namespace Security.Tests.Mail
             using (var server = new ScriptedServer("220 hi", "250 ok", "334 " + Convert.ToBase64String(Encoding.ASCII.GetBytes("no stamp"))))
             {
                 var smtp = new SMTP();
-                smtp.SMTPServers.Add(Servers.Mail, server.Port, 30, SMTPAuthMode.CramMD5, To, Servers.Password);
+                smtp.SMTPServers.Add(Servers.Mail, server.Port, 30000, SMTPAuthMode.CramMD5, To, Servers.Password);
                 Assert.Equal("Error decoding CRAM-MD5 response", Assert.ThrowsAny<Exception>(() => smtp.Connect()).Message);
             }
         }

@@ -8,8 +8,8 @@ using MimeVex.Mail.Message.Build;
 namespace MimeVex.Mail.Smtp
 {
 	/// <summary>
-	/// Wraps a list of servers and one Transporter; Connect walks every configured server in order
-	/// on that same transporter, greeting and authorizing each.
+	/// Wraps a list of servers and one Transporter; Connect greets and authorizes the first listed
+	/// server and stops there. A failure on that server raises an error.
 	/// </summary>
 	public class SMTP : IDisposable
 	{
@@ -84,10 +84,10 @@ namespace MimeVex.Mail.Smtp
 			{
 				SMTPServer s = (SMTPServer)enumerator.Current;
 
-				transporter_.Timeout = s.Timeout;
+				transporter_.Proto.SetTimeoutValue(s.Timeout);
 
-				// Timeout is applied before connecting so the greeting and EHLO reads use this
-				// server's value.
+				// Timeout, in milliseconds, is applied before connecting so the greeting and EHLO
+				// reads use this server's value.
 				transporter_.Connect(s.Name, s.Port, domain, 0);
 
 				if(transporter_.Connected == false)
@@ -96,6 +96,7 @@ namespace MimeVex.Mail.Smtp
 				//See if we need authentication
 				if(s.AuthMode != SMTPAuthMode.None)
 					transporter_.Authorize(s.AuthMode, s.Account, s.Password);
+				return;
 			}
 		}
 

@@ -64,7 +64,8 @@ namespace MimeVex.Mail.Smtp
 			{
 				try
 				{
-					writer_.Close();
+					if(writer_ != null)
+						writer_.Close();
 				}
 				finally
 				{
@@ -374,9 +375,15 @@ namespace MimeVex.Mail.Smtp
 				if(!result.StartsWith("250"))
 					throw new SMTPInnerException(result);
 				
+			// Over ESMTP every recipient carries the chosen notifications, e.g. " NOTIFY=SUCCESS,FAILURE";
+			// NEVER stands alone.
+			string notify = "";
+			if(this.f_ && opt.NotifyFlags != DSNNotifyFlags.Default)
+				notify = " NOTIFY=" + ((opt.NotifyFlags & DSNNotifyFlags.Never) != 0 ? "NEVER" : opt.NotifyFlags.ToString().ToUpper().Replace(" ", ""));
+
 			foreach(Addressee a in l.Recipients)
 			{
-				result = this.sendCommand("RCPT TO:<" + Utils.trim(a.EmailAddress) + ">\r\n", opt.Pipelining ? g_ : false);
+				result = this.sendCommand("RCPT TO:<" + Utils.trim(a.EmailAddress) + ">" + notify + "\r\n", opt.Pipelining ? g_ : false);
 				if((!opt.Pipelining) || (!this.g_))
 				{
 					if((!result.StartsWith("250") && (!result.StartsWith("251")))	)
