@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text;
+using System.Text.RegularExpressions;
 using MimeVex.Mail.Pop3;
 using Xunit;
 
@@ -98,8 +99,26 @@ namespace Security.Tests.Mail
             pop.Noop();
             pop.Disconnect();
             Assert.Equal(2, Connect().GetMessageCount());
-            Assert.Contains(lines, l => l.StartsWith("+OK Logged in."));
-            Assert.Contains("RSET", File.ReadAllText(logFile));
+            Assert.Single(lines, l => l.StartsWith("+OK Logged in."));
+            string log = File.ReadAllText(logFile);
+            Assert.Contains("RSET", log);
+            Assert.Single(Regex.Matches(log, @"\+OK Logged in\.").Cast<Match>());
+            Assert.DoesNotContain(Servers.Password, log);
+        }
+
+        [Fact]
+        public void AfterCancelAReconnectThroughAGivenTransportRaisesTheServersRefusalAndLogsEachReplyOnce()
+        {
+            var pop = Connect();
+            pop.Cancel();
+            pop.Disconnect();
+            var lines = new List<string>();
+            pop.ProtocolLog += lines.Add;
+            pop.Connect(Servers.Mail, Servers.Pop3Port, new NotSSL());
+            pop.Login(User, Servers.Password);
+            Assert.StartsWith("-ERR", Assert.Throws<POP3ProtocolException>(() => pop.DownloadMessage(99, new MemoryStream())).Message);
+            Assert.Single(lines, l => l.StartsWith("+OK Logged in."));
+            Assert.Single(lines, l => l.StartsWith("-ERR"));
         }
 
         [Fact]

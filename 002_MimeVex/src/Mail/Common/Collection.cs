@@ -29,8 +29,8 @@ namespace MimeVex.Mail.Common
 			}
 		}
 		/// <summary>
-		/// One table: a column per public property of the items' class (the type the collection's
-		/// indexer gives), a row per item.
+		/// One table: a column per public property and public instance field of the items' class
+		/// (the type the collection's indexer gives), a row per item.
 		/// </summary>
 		public System.Data.DataSet GetAsDataSet()
 		{
@@ -45,11 +45,16 @@ namespace MimeVex.Mail.Common
 				properties.Add(p);
 				table.Columns.Add(p.Name, System.Nullable.GetUnderlyingType(p.PropertyType) ?? p.PropertyType);
 			}
+			System.Reflection.FieldInfo[] fields = type.GetFields(System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance);
+			foreach(System.Reflection.FieldInfo f in fields)
+				table.Columns.Add(f.Name, System.Nullable.GetUnderlyingType(f.FieldType) ?? f.FieldType);
 			foreach(object item in pArray)
 			{
 				System.Data.DataRow row = table.NewRow();
 				foreach(System.Reflection.PropertyInfo p in properties)
 					row[p.Name] = p.GetValue(item, null) ?? System.DBNull.Value;
+				foreach(System.Reflection.FieldInfo f in fields)
+					row[f.Name] = f.GetValue(item) ?? System.DBNull.Value;
 				table.Rows.Add(row);
 			}
 			System.Data.DataSet set = new System.Data.DataSet();

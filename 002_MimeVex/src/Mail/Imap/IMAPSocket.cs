@@ -89,6 +89,7 @@ namespace MimeVex.Mail.Imap
 				// The stream must exist before recv, Flush or getReader are used; it is only set
 				// after a successful Connect.
 				stream_ = new System.Net.Sockets.NetworkStream((System.Net.Sockets.Socket)this);
+				reader_ = new System.IO.StreamReader(stream_);
 				return(0);
 			}
 			catch(System.Exception e)
@@ -107,8 +108,7 @@ namespace MimeVex.Mail.Imap
 
 		public System.IO.StreamReader getReader()
 		{
-			// A new reader is made on each call, so any data buffered by an earlier reader is lost
-			// to the next.
+			// A new reader is made on each call; it does not see what recv's reader has read ahead.
 			return new System.IO.StreamReader(stream_, System.Text.Encoding.GetEncoding("KOI8-R"));
 		}
 
@@ -160,8 +160,8 @@ namespace MimeVex.Mail.Imap
 			try
 			{
 				System.Text.StringBuilder sb = new System.Text.StringBuilder((int)(b * 1.5));
-				// Uses the reader's default UTF-8 decoding, unlike getReader.
-				System.IO.StreamReader br = new System.IO.StreamReader(stream_);
+				// The connection's one reader, with the default UTF-8 decoding, unlike getReader.
+				System.IO.StreamReader br = reader_;
 				System.String line = br.ReadLine();
 
 				// if the buffer is empty or just a line feed or return retry
@@ -275,5 +275,7 @@ namespace MimeVex.Mail.Imap
 
 		private MimeVex.Mail.Imap.WriteToLog logger_;
 		private System.Net.Sockets.NetworkStream stream_;
+		// Made on connect and kept, so lines read ahead with one reply stay for the next.
+		private System.IO.StreamReader reader_;
 	}
 }

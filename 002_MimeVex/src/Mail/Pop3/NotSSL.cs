@@ -10,6 +10,8 @@ namespace MimeVex.Mail.Pop3
   /// </summary>
   internal class NotSSL : MimeVex.Mail.Smtp.NotSSL, IPOP3Transport
   {
+    private MimeVex.Mail.Smtp.WriteToLog log_;
+
     long IPOP3Transport.connect(string server, int port)
     {
       try
@@ -24,6 +26,8 @@ namespace MimeVex.Mail.Pop3
 
     int IPOP3Transport.recv(ref string str, int size)
     {
+      // The POP3 client logs each reply itself, so the SMTP transport logs none.
+      SetWriteToLog(null);
       try
       {
         return recv(ref str, size);
@@ -31,6 +35,10 @@ namespace MimeVex.Mail.Pop3
       catch( SMTPInnerException e )
       {
         throw new POP3InnerException(e.Message, e);
+      }
+      finally
+      {
+        SetWriteToLog(log_);
       }
     }
 
@@ -49,7 +57,8 @@ namespace MimeVex.Mail.Pop3
     void IPOP3Transport.SetWriteToLog(object log)
     {
       WriteToLog pop3Log = (WriteToLog)log;
-      SetWriteToLog(new MimeVex.Mail.Smtp.WriteToLog(str => pop3Log(str)));
+      log_ = new MimeVex.Mail.Smtp.WriteToLog(str => pop3Log(str));
+      SetWriteToLog(log_);
     }
   }
 }

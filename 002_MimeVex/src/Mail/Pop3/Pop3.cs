@@ -210,6 +210,7 @@ namespace MimeVex.Mail.Pop3
       proto_ = new MimeVex.Mail.Pop3.NotSSL();
       proto_.SetWriteToLog( new WriteToLog(this.Log) );
       proto_.SetTimeoutValue( timeout ); // maintain user timeout	
+      cancelled_ = false;
     }
 
 
