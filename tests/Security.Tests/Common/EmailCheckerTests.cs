@@ -1,6 +1,7 @@
 using System.Net;
 using System.Net.Sockets;
 using MimeVex.Common.EmailChecker;
+using Security.Tests.Mail;
 using Xunit;
 
 namespace Security.Tests.Common
@@ -18,6 +19,13 @@ namespace Security.Tests.Common
             Assert.False(byName.IsValidEmailAddress("nobody@example.test"));
             Assert.Contains("RCPT TO:<nobody@example.test>\r\n550", byName.SmtpTranscript);
             Assert.EndsWith("221 2.0.0 Bye\r\n", byName.SmtpTranscript);
+            // Each reply is read whole, though its lines come in separate segments.
+            using (var split = new ScriptedServer("220-mail.test\n220 ready", "250-mail.test\n250 hello", "250-sender\n250 ok", "550-no such\n550 user", "221-mail.test\n221 bye"))
+            {
+                var checker = new MailServer(new IPEndPoint(IPAddress.Loopback, split.Port));
+                Assert.False(checker.IsValidEmailAddress("nobody@example.test"));
+                Assert.EndsWith("RCPT TO:<nobody@example.test>\r\n550-no such\r\n550 user\r\nQUIT\r\n221-mail.test\r\n221 bye\r\n", checker.SmtpTranscript);
+            }
         }
 
         [Fact]

@@ -52,7 +52,7 @@ namespace Security.Tests.Common
         }
 
         [Fact]
-        public void AServerThatNeverAnswersFailsTheQuery()
+        public void AServerThatNeverAnswersFailsTheQueryUnlessTheNextOneAnswers()
         {
             using (var silent = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
             {
@@ -61,6 +61,10 @@ namespace Security.Tests.Common
                 var clock = System.Diagnostics.Stopwatch.StartNew();
                 Assert.Throws<DnsException>(() => connection.GetRecords("mail.test", DnsTypes.MX));
                 Assert.InRange(clock.ElapsedMilliseconds, 200, 2500);
+                var failover = new Connection("127.0.0.1", ((IPEndPoint)silent.Client.LocalEndPoint).Port);
+                failover.AddServer(Servers.Dns, Servers.DnsOtherPort);
+                failover.SetTimeout(200);
+                Assert.Equal(2, failover.GetRecords("mail.test", DnsTypes.MX).Count);
             }
         }
     }

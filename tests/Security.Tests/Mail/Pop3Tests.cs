@@ -122,13 +122,16 @@ namespace Security.Tests.Mail
         }
 
         [Fact]
-        public void AClosedPortAndARefusedCommandRaise()
+        public void AClosedPortAndARefusedCommandRaiseAndTheTimeoutOutlivesAConnect()
         {
             var listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
             listener.Start();
             int closed = ((System.Net.IPEndPoint)listener.LocalEndpoint).Port;
             listener.Stop();
             Assert.Throws<POP3ConnectionException>(() => new POP3().Connect(Servers.Mail, closed));
+            var timed = new POP3 { TimeOut = 7 };
+            Assert.Throws<POP3ConnectionException>(() => timed.Connect(Servers.Mail));
+            Assert.Equal(7, timed.TimeOut);
             Assert.StartsWith("-ERR", Assert.Throws<POP3ProtocolException>(() => Connect().GetMessageSize(99)).Message);
         }
     }

@@ -8,7 +8,8 @@ namespace Security.Tests.Mail
 {
     /// <summary>
     /// A loopback peer for the error paths no real server takes: it sends its first line on
-    /// connect, then one line in answer to each line it reads.
+    /// connect, then one line in answer to each line it reads. A line holding '\n' goes out a
+    /// piece at a time, each after a pause, so that one reply arrives in several segments.
     /// </summary>
     internal sealed class ScriptedServer : IDisposable
     {
@@ -26,13 +27,27 @@ namespace Security.Tests.Mail
                         var stream = client.GetStream();
                         var reader = new StreamReader(stream);
                         var writer = new StreamWriter(stream) { AutoFlush = true, NewLine = "\r\n" };
-                        writer.WriteLine(lines[0]);
-                        for (int i = 1; i < lines.Length && reader.ReadLine() != null; i++) writer.WriteLine(lines[i]);
+                        Send(writer, lines[0]);
+                        for (int i = 1; i < lines.Length && reader.ReadLine() != null; i++) Send(writer, lines[i]);
                         reader.ReadLine();
                     }
                 }
                 catch (Exception) { }
             }) { IsBackground = true }.Start();
+        }
+
+        private static void Send(StreamWriter writer, string line)
+        {
+            if (line.IndexOf('\n') == -1)
+            {
+                writer.WriteLine(line);
+                return;
+            }
+            foreach (string part in line.Split('\n'))
+            {
+                Thread.Sleep(100);
+                writer.WriteLine(part);
+            }
         }
 
         public int Port

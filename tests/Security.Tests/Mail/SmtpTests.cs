@@ -73,7 +73,7 @@ namespace Security.Tests.Mail
         }
 
         [Fact]
-        public void OnlyTheFirstServerIsUsedAndResetAndDisposeEndCleanly()
+        public void OnlyTheFirstServerThatAnswersIsUsedAndResetAndDisposeEndCleanly()
         {
             var smtp = new SMTP(Servers.Mail);
             smtp.SMTPServers.Add(Servers.Mail);
@@ -84,6 +84,14 @@ namespace Security.Tests.Mail
             using (var connected = new SMTP(Servers.Mail)) connected.Connect();
             Thread.Sleep(1000);
             Assert.Single(Servers.Delivered("smtp", 1));
+            var closed = new TcpListener(IPAddress.Loopback, 0);
+            closed.Start();
+            closed.Stop();
+            var failover = new SMTP();
+            failover.SMTPServers.Add(Servers.Mail, ((IPEndPoint)closed.LocalEndpoint).Port);
+            failover.SMTPServers.Add(Servers.Mail);
+            failover.Send(new EmailMessage(To, "sender@example.org", "second", "body", BodyPartFormat.Plain));
+            Assert.Contains("Subject: second", Servers.Delivered("smtp", 2)[1]);
         }
 
         [Fact]

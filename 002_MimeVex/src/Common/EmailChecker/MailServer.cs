@@ -286,6 +286,22 @@ namespace MimeVex.Common.EmailChecker {
 			return response.Trim().StartsWith(MailActionOk.ToString());
 		}
 
+		private static string ReceiveReply(Socket socket, byte[] bytes) {
+			// A reply ends with a whole line whose code is not followed by '-'; a multi-line reply,
+			// or one split over several segments, takes more than one Receive.
+			string reply=String.Empty;
+			string[] lines;
+			do {
+				int length=socket.Receive(bytes);
+				if (length==0) {
+					break;
+				}
+				reply+=Encoding.ASCII.GetString(bytes, 0, length);
+				lines=reply.Split('\n');
+			} while (!reply.EndsWith("\n") || (lines[lines.Length-2].Length>3 && lines[lines.Length-2][3]=='-'));
+			return reply;
+		}
+
 		private static string RemoveLineBreaks(string text) {
 			if (text==null) {
 				return null;
@@ -310,10 +326,7 @@ namespace MimeVex.Common.EmailChecker {
 					socket.Connect(serverAddress);
 					
 					byte[] bytes=new byte[ReceiveBufferLength];
-					// Each reply is read by one Receive of at most 1024 bytes, so a longer or
-					// split multi-line reply is read only in part.
-					int length=socket.Receive(bytes);
-					string s=Encoding.ASCII.GetString(bytes, 0, length);
+					string s=ReceiveReply(socket, bytes);
 					transcript.Append(s);
 					EmailChecker.Trace("Received: "+s);
 					
@@ -325,8 +338,7 @@ namespace MimeVex.Common.EmailChecker {
 					byte[] heloBytes=Encoding.ASCII.GetBytes(helo);
 					socket.Send(heloBytes);
 
-					length=socket.Receive(bytes);
-					s=Encoding.ASCII.GetString(bytes, 0, length);
+					s=ReceiveReply(socket, bytes);
 					transcript.Append(s);
 					EmailChecker.Trace("Received: "+s);
 
@@ -338,8 +350,7 @@ namespace MimeVex.Common.EmailChecker {
 					byte[] mailFromBytes=Encoding.ASCII.GetBytes(mail);
 					socket.Send(mailFromBytes);
 
-					length=socket.Receive(bytes);
-					s=Encoding.ASCII.GetString(bytes, 0, length);
+					s=ReceiveReply(socket, bytes);
 					transcript.Append(s);
 					EmailChecker.Trace("Received: "+s);
 
@@ -351,8 +362,7 @@ namespace MimeVex.Common.EmailChecker {
 					byte[] rcptToBytes=Encoding.ASCII.GetBytes(rcpt);
 					socket.Send(rcptToBytes);
 					
-					length=socket.Receive(bytes);
-					s=Encoding.ASCII.GetString(bytes, 0, length);
+					s=ReceiveReply(socket, bytes);
 					transcript.Append(s);
 					EmailChecker.Trace("Received: "+s);
 
@@ -365,8 +375,7 @@ namespace MimeVex.Common.EmailChecker {
 					byte[] quitBytes=Encoding.ASCII.GetBytes(QuitCommand);
 					socket.Send(quitBytes);
 
-					length=socket.Receive(bytes);
-					s=Encoding.ASCII.GetString(bytes, 0, length);
+					s=ReceiveReply(socket, bytes);
 					transcript.Append(s);
 					EmailChecker.Trace("Received: "+s);
 

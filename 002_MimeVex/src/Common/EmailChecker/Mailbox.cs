@@ -86,8 +86,8 @@ namespace MimeVex.Common.EmailChecker {
 		private void ParseDomainLiteral(string text) {
 			Match m;
 
-			// "[.*]" is a character class matching one '.' or '*', not a bracket pair.
-			m=new Regex(@".*[.*].*").Match(text);
+			// The whole domain is one bracket pair, e.g. "[127.0.0.1]".
+			m=new Regex(@"^\[.*\]$").Match(text.Trim());
 			if (!m.Success) {
 				throw new EmailCheckerException("A domain literal was expected.");
 			}

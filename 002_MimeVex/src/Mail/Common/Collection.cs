@@ -61,14 +61,11 @@ namespace MimeVex.Mail.Common
 			set.Tables.Add(table);
 			return set;
 		}
-		// Return an IEnumerator compatible object (we implement
-		// IEnumerator so we'll just return ourselves)
+		// Return an IEnumerator compatible object: each loop gets its own, so a nested loop
+		// over the same instance leaves the outer loop's place alone
 		public virtual IEnumerator GetEnumerator()
 		{
-			// The collection is its own enumerator, so every loop shares this one position; a
-			// nested loop over the same instance restarts the outer loop's cursor.
-			pos_ = -1;
-			return this;
+			return pArray.GetEnumerator();
 		}
 		public object GetLastItem()
 		{
@@ -94,7 +91,7 @@ namespace MimeVex.Mail.Common
 				pos_++;
 				return true;
 			}
-			// Rewinding at the end lets the next foreach start over.
+			// Rewinding at the end lets the next walk with MoveNext start over.
 			pos_ = -1;
 			return false;
 		}

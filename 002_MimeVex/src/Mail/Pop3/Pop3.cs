@@ -114,9 +114,11 @@ namespace MimeVex.Mail.Pop3
     /// <param name="server">Server name or address</param>
     public void Connect(string server)
     {
+      int timeout = proto_.GetTimeoutValue();
       proto_.Close();
       proto_ = new MimeVex.Mail.Pop3.NotSSL();
       proto_.SetWriteToLog( new WriteToLog(this.Log) );
+      proto_.SetTimeoutValue( timeout ); // maintain user timeout
       this.Connect(server, 110);
     }
 

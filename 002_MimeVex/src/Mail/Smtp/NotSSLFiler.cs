@@ -97,6 +97,7 @@ namespace MimeVex.Mail.Smtp
     
     public long send(byte[] bytes, int num)
     {
+      Flush(); // text written before goes first
       stream_.Write(bytes, 0, num);
       return 0;
     }
@@ -111,7 +112,8 @@ namespace MimeVex.Mail.Smtp
     {
       byte[] bData = encoding.GetBytes( str );
  
-      // write it
+      // write it, after the text written before
+      Flush();
       stream_.Write( bData, 0, bData.Length );
       return 0;
     }

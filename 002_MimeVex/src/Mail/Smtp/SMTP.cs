@@ -9,7 +9,8 @@ namespace MimeVex.Mail.Smtp
 {
 	/// <summary>
 	/// Wraps a list of servers and one Transporter; Connect greets and authorizes the first listed
-	/// server and stops there. A failure on that server raises an error.
+	/// server that answers and stops there. A server that fails is passed over for the next one; a
+	/// failure on the last one raises an error.
 	/// </summary>
 	public class SMTP : IDisposable
 	{
@@ -84,19 +85,30 @@ namespace MimeVex.Mail.Smtp
 			{
 				SMTPServer s = (SMTPServer)enumerator.Current;
 
-				transporter_.Proto.SetTimeoutValue(s.Timeout);
+				try
+				{
+					transporter_.Proto.SetTimeoutValue(s.Timeout);
 
-				// Timeout, in milliseconds, is applied before connecting so the greeting and EHLO
-				// reads use this server's value.
-				transporter_.Connect(s.Name, s.Port, domain, 0);
+					// Timeout, in milliseconds, is applied before connecting so the greeting and EHLO
+					// reads use this server's value.
+					transporter_.Connect(s.Name, s.Port, domain, 0);
 
-				if(transporter_.Connected == false)
-					throw new SMTPConnectionException("Error connecting to server", ConnectionErrors.ErrorConnecting);
+					if(transporter_.Connected == false)
+						throw new SMTPConnectionException("Error connecting to server", ConnectionErrors.ErrorConnecting);
 							
-				//See if we need authentication
-				if(s.AuthMode != SMTPAuthMode.None)
-					transporter_.Authorize(s.AuthMode, s.Account, s.Password);
-				return;
+					//See if we need authentication
+					if(s.AuthMode != SMTPAuthMode.None)
+						transporter_.Authorize(s.AuthMode, s.Account, s.Password);
+					return;
+				}
+				catch(Exception)
+				{
+					// The last server's error is raised; before another server, quit leaves a fresh
+					// transport.
+					if(s == servers_[servers_.Count - 1])
+						throw;
+					transporter_.quit();
+				}
 			}
 		}
 

@@ -325,6 +325,10 @@ namespace MimeVex.Mail.Smtp
 			if(!proto_.IsConnected())
 				throw  new SMTPInnerException("No connection.");
 
+			// No options means the defaults: no DSN parameters and no pipelining.
+			if(opt == null)
+				opt = new Options();
+
 			long bytecount = 0;
 
 			l.Recipients.Reset();
@@ -409,7 +413,7 @@ namespace MimeVex.Mail.Smtp
 				for(i1 = 0; i1 < count; i1++)
 				{
 					proto_.recv(ref result, 1500);
-					if(! result.StartsWith("250"))
+					if((!result.StartsWith("250")) && (!result.StartsWith("251")))
 						throw new SMTPInnerException(result);
 				}
 			}

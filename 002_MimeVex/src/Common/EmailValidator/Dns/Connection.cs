@@ -183,8 +183,7 @@ namespace MimeVex.Common.EmailValidator.Dns {
 				Message m=query(name, type);
 				if(null==m)
 				{
-					// A query with no answer gives an empty list, and that empty result is not
-					// cached.
+					// No message gives an empty list, and that empty result is not cached.
 					return new ArrayList();
 				}
 				else
@@ -244,31 +243,30 @@ namespace MimeVex.Common.EmailValidator.Dns {
 			Message query;
 			query=new Message(getNewId(), name, (int)type, Message.CLASS_IN);
 			int currentServer=0;
-			IPEndPoint rmtDevice=GetServer();
-			Socket s=new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
-			s.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReceiveTimeout, m_timeout);
-			int x=SmartSend(s, query.getData(),rmtDevice);
-			if (s.Connected) 
+			// Each server is asked in turn, from the current one on, until one answers; when none
+			// does, the query fails.
+			while(currentServer < m_serverList.Count)
 			{
+				IPEndPoint rmtDevice=GetServer();
+				Socket s=new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
+				s.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReceiveTimeout, m_timeout);
+				int x=SmartSend(s, query.getData(),rmtDevice);
 				s.Close();
-			}
-			if(x>0)
-			{
-				// The reply is parsed over the full 1024-byte buffer, not just the received
-				// length.
-				m=new Message(m_data, m_data.Length);
-				return m;
-			}
-			else
-			{
-				m_serverIndex++;
-				currentServer++;
-				// currentServer is always 1 at this point, so with one server a failure throws,
-				// and with more servers null is returned and the next call starts at the next
-				// server.
-				if(currentServer >= m_serverList.Count)
+				if(x>0)
 				{
-					throw new MimeVex.Common.EmailValidator.Exception.DnsException("query failed. " + currentServer + " servers attempted");
+					// The reply is parsed over the full 1024-byte buffer, not just the received
+					// length.
+					m=new Message(m_data, m_data.Length);
+					return m;
+				}
+				else
+				{
+					m_serverIndex++;
+					currentServer++;
+					if(currentServer >= m_serverList.Count)
+					{
+						throw new MimeVex.Common.EmailValidator.Exception.DnsException("query failed. " + currentServer + " servers attempted");
+					}
 				}
 			}
 			return m;
