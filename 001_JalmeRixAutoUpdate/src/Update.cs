@@ -98,9 +98,10 @@ namespace JalmeRix.AutoUpdate
         /// </summary>
         private void FileUpdate()
         {
-            // With no list, the button stays disabled and the animation keeps running.
+            // With no list, nothing is updated and the button only exits.
             if (!File.Exists(listFile))
             {
+                this.BeginInvoke(new ExecUpdateHandler(UpdateErrorInvoke), new object[] { "更新列表文件不存在：" + listFile });
                 return;
             }
             //系统委托
@@ -126,9 +127,19 @@ namespace JalmeRix.AutoUpdate
             }
 
             #region 关闭正在运行的进程
-            KillProcess("LuckVIP");
-            KillProcess("LuckHelper");
-            KillProcess("ZengZhiFuWu");
+            try
+            {
+                KillProcess("LuckVIP");
+                KillProcess("LuckHelper");
+                KillProcess("ZengZhiFuWu");
+            }
+            catch (Exception ex)
+            {
+                // A program that cannot be ended stops the update before any file is replaced.
+                d = UpdateErrorInvoke;
+                this.BeginInvoke(d, new object[] { ex.Message });
+                return;
+            }
             #endregion
 
             // Process.Kill does not wait for the process to exit. This pause gives the killed
