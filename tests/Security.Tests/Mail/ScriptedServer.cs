@@ -38,14 +38,9 @@ namespace Security.Tests.Mail
 
         private static void Send(StreamWriter writer, string line)
         {
-            if (line.IndexOf('\n') == -1)
-            {
-                writer.WriteLine(line);
-                return;
-            }
             foreach (string part in line.Split('\n'))
             {
-                Thread.Sleep(100);
+                if (part != line) Thread.Sleep(100);
                 writer.WriteLine(part);
             }
         }
