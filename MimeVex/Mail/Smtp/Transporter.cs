@@ -21,10 +21,11 @@ namespace MimeVex.Mail.Smtp
 		private StreamWriter writer_;
 		private string log_filename_;
 		/// <summary>
-		/// f_ is set when the server accepted EHLO, and g_ when that reply also offered PIPELINING.
+		/// esmtp_ is set when the server accepted EHLO, and pipelining_ when that reply also offered
+		/// PIPELINING.
 		/// </summary>
-		private bool f_;
-		private bool g_;
+		private bool esmtp_;
+		private bool pipelining_;
 		private bool authorized_;
 		private ISMTPTransport proto_;
 
@@ -33,8 +34,8 @@ namespace MimeVex.Mail.Smtp
 		{
 			this.authorized_ = false;
 			this.log_filename_ = null;
-			f_ = false;
-			g_ = false;
+			esmtp_ = false;
+			pipelining_ = false;
 
 			// Use standard socket methods
 			proto_ = new NotSSL();
@@ -106,9 +107,9 @@ namespace MimeVex.Mail.Smtp
 			// off.
 			if(str.StartsWith("250"))
 			{
-				this.f_ = true;
+				this.esmtp_ = true;
 				if(str.IndexOf("PIPELINING") != -1)
-					this.g_ = true;
+					this.pipelining_ = true;
 			}
 			else
 			{
@@ -320,7 +321,7 @@ namespace MimeVex.Mail.Smtp
 
 
 		// send a mime encoded message to the server
-		public int sendMessage(MimeMessage l, int i, Options opt)
+		public int sendMessage(MimeMessage message, int i, Options opt)
 		{
 			if(!proto_.IsConnected())
 				throw  new SMTPInnerException("No connection.");
@@ -331,25 +332,25 @@ namespace MimeVex.Mail.Smtp
 
 			long bytecount = 0;
 
-			l.Recipients.Reset();
-			l.From.Reset();
-			l.BodyParts.Reset();
-			l.Attachments.Reset();
+			message.Recipients.Reset();
+			message.From.Reset();
+			message.BodyParts.Reset();
+			message.Attachments.Reset();
 
 
-			l.From.MoveNext();
+			message.From.MoveNext();
 
 			StringBuilder sb = new StringBuilder(1500);
 
-			sb.Append("MAIL FROM:<" + ((Addressee)l.From.Current).EmailAddress + ">");
+			sb.Append("MAIL FROM:<" + ((Addressee)message.From.Current).EmailAddress + ">");
 
 			// The AUTH= parameter is added only after a successful login, unless the message opts
 			// out.
-			if(authorized_ && ((l.Options & OptionFlags.NoAuthInFrom) == 0))
-				sb.Append(" AUTH=<" + ((Addressee)l.From.Current).EmailAddress + ">");
+			if(authorized_ && ((message.Options & OptionFlags.NoAuthInFrom) == 0))
+				sb.Append(" AUTH=<" + ((Addressee)message.From.Current).EmailAddress + ">");
 
 			//if we are on esmtp, DSN is possible
-			if(this.f_ && (opt != null))
+			if(this.esmtp_ && (opt != null))
 			{
 				// DSN parameters are sent only over ESMTP; RET and ENVID are joined by a single
 				// space, e.g. "RET=FULL ENVID=x".
@@ -374,21 +375,21 @@ namespace MimeVex.Mail.Smtp
 
 			// With pipelining on and offered by the server, replies are not read here but gathered
 			// after the RCPT loop.
-			string result = this.sendCommand(sb.ToString(), opt.Pipelining ? this.g_ : false);
-			if((!opt.Pipelining) || (!this.g_))
+			string result = this.sendCommand(sb.ToString(), opt.Pipelining ? this.pipelining_ : false);
+			if((!opt.Pipelining) || (!this.pipelining_))
 				if(!result.StartsWith("250"))
 					throw new SMTPInnerException(result);
 				
 			// Over ESMTP every recipient carries the chosen notifications, e.g. " NOTIFY=SUCCESS,FAILURE";
 			// NEVER stands alone.
 			string notify = "";
-			if(this.f_ && opt.NotifyFlags != DSNNotifyFlags.Default)
+			if(this.esmtp_ && opt.NotifyFlags != DSNNotifyFlags.Default)
 				notify = " NOTIFY=" + ((opt.NotifyFlags & DSNNotifyFlags.Never) != 0 ? "NEVER" : opt.NotifyFlags.ToString().ToUpper().Replace(" ", ""));
 
-			foreach(Addressee a in l.Recipients)
+			foreach(Addressee a in message.Recipients)
 			{
-				result = this.sendCommand("RCPT TO:<" + Utils.trim(a.EmailAddress) + ">" + notify + "\r\n", opt.Pipelining ? g_ : false);
-				if((!opt.Pipelining) || (!this.g_))
+				result = this.sendCommand("RCPT TO:<" + Utils.trim(a.EmailAddress) + ">" + notify + "\r\n", opt.Pipelining ? pipelining_ : false);
+				if((!opt.Pipelining) || (!this.pipelining_))
 				{
 					if((!result.StartsWith("250") && (!result.StartsWith("251")))	)
 						throw new SMTPInnerException(result);
@@ -400,7 +401,7 @@ namespace MimeVex.Mail.Smtp
 			bytecount += 10;
 
 			//receive responses send so far
-			if(opt.Pipelining && this.g_)
+			if(opt.Pipelining && this.pipelining_)
 			{
 				this.proto_.Flush();
 				// The first reply belongs to MAIL FROM, then one per recipient.
@@ -408,9 +409,8 @@ namespace MimeVex.Mail.Smtp
 				if(! result.StartsWith("250"))
 					throw new SMTPInnerException(result);
 
-				int i1;
-				int count = l.Recipients.Count;
-				for(i1 = 0; i1 < count; i1++)
+				int count = message.Recipients.Count;
+				for(int reply = 0; reply < count; reply++)
 				{
 					proto_.recv(ref result, 1500);
 					if((!result.StartsWith("250")) && (!result.StartsWith("251")))
@@ -426,16 +426,16 @@ namespace MimeVex.Mail.Smtp
 			bytecount += 90;
 
 			// Reset the parts for the second iteration
-			l.Recipients.Reset();
-			l.From.Reset();
-			l.BodyParts.Reset();
-			l.Attachments.Reset();
+			message.Recipients.Reset();
+			message.From.Reset();
+			message.BodyParts.Reset();
+			message.Attachments.Reset();
 
 
-			l.From.MoveNext();
+			message.From.MoveNext();
 
-			l.WriteHeaders(proto_, null);
-			l.WriteBody(proto_, null, ref bytecount, 0);
+			message.WriteHeaders(proto_, null);
+			message.WriteBody(proto_, null, ref bytecount, 0);
 
 			result = this.sendCommand("\r\n.\r\n", false);
 
