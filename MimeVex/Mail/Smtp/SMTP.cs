@@ -145,7 +145,7 @@ namespace MimeVex.Mail.Smtp
 
 		public void Send(EmailMessage msg)
 		{
-			to_file((string)null, msg, new Options());
+			to_file(null, msg, new Options());
 		}
 
 		public void Send(EmailMessage msg, string DSNID, DSNNotifyFlags DSNNotify, DSNReturnFlags DSNReturn, bool Pipelining)
@@ -156,7 +156,7 @@ namespace MimeVex.Mail.Smtp
 			o.ReturnFlags = DSNReturn;
 			o.Pipelining = Pipelining;
 
-			to_file((string)null, msg, o);
+			to_file(null, msg, o);
 		}
 
 		public SMTPServerCollection SMTPServers
@@ -165,23 +165,22 @@ namespace MimeVex.Mail.Smtp
 		}
 
 
-		private int to_file(string s, EmailMessage msg, Options opt)
+		private int to_file(string path, EmailMessage msg, Options opt)
 		{
 			// The message is converted to MIME form before being sent or written to a file.
-			MimeMessage msg_to = msg.to_l(1);
-			to_file(s, msg_to, opt);
+			to_file(path, msg.ToMimeMessage(1), opt);
 			return 0;
 		}
 
-		private int to_file(string s, MimeMessage l, Options opt)
+		private int to_file(string path, MimeMessage message, Options opt)
 		{
 			// A non-null path means write the message to that file instead of sending it;
 			// serialization errors come back as FileIOException.
-			if(s != null)
+			if(path != null)
 			{
 				try
 				{
-					l.Serialize(s);
+					message.Serialize(path);
 					return 0;
 				}
 				catch(Exception e)
@@ -191,10 +190,10 @@ namespace MimeVex.Mail.Smtp
 			}
 
 			// Find the from address
-			l.From.Reset();
+			message.From.Reset();
 			// Only the first From address is used to pick the EHLO domain.
-			l.From.MoveNext();
-			Addressee addr = ((Addressee)l.From.Current);
+			message.From.MoveNext();
+			Addressee addr = ((Addressee)message.From.Current);
 			string domain = "";
 			try
 			{
@@ -206,7 +205,7 @@ namespace MimeVex.Mail.Smtp
 				domain = addr.EmailAddress;
 			}
 			// Rewinds From so sendMessage can walk it again from the start.
-			l.From.Reset();
+			message.From.Reset();
 
 			bool mycon = false;
 
@@ -218,7 +217,7 @@ namespace MimeVex.Mail.Smtp
 
 			try
 			{
-				transporter_.sendMessage(l, 0, opt);
+				transporter_.sendMessage(message, 0, opt);
 			}
 			finally
 			{

@@ -47,7 +47,7 @@ namespace MimeVex.Mail.Message.Build
 		/// <summary>
 		/// The message in the MIME form that is sent or written.
 		/// </summary>
-		internal MimeMessage to_l(int i)
+		internal MimeMessage ToMimeMessage(int i)
 		{
 			MimeMessage m = new MimeMessage(subject_, bodyParts_, bodyPartItems_, attachments_, customHeaders_);
 			m.From.Add(new Addressee(from_.Trim()));
