@@ -47,7 +47,7 @@ namespace MimeVex.Mail.Imap
 				{
 					ep = new System.Net.IPEndPoint(System.Net.IPAddress.Parse(server), port);
 				}
-				catch(System.Exception e)
+				catch(System.Exception)
 				{
 					throw new IMAP4InnerException("DNS Error IP to EndPoint");
 				}
@@ -67,7 +67,7 @@ namespace MimeVex.Mail.Imap
 					}
 					ep = new System.Net.IPEndPoint(h.AddressList[0], port);
 				}
-				catch(System.Exception e)
+				catch(System.Exception)
 				{
 					// This catch also wraps the null-host exception thrown above, so both paths
 					// surface with the same message.
@@ -88,11 +88,11 @@ namespace MimeVex.Mail.Imap
 			
 				// The stream must exist before recv, Flush or getReader are used; it is only set
 				// after a successful Connect.
-				stream_ = new System.Net.Sockets.NetworkStream((System.Net.Sockets.Socket)this);
+				stream_ = new System.Net.Sockets.NetworkStream(this);
 				reader_ = new System.IO.StreamReader(stream_);
 				return(0);
 			}
-			catch(System.Exception e)
+			catch(System.Exception)
 			{
 				if (logger_ != null)
 					logger_("Error connecting to server " + server);
@@ -116,8 +116,7 @@ namespace MimeVex.Mail.Imap
 		{
 			// Reports only the send timeout; SetTimeoutValue keeps send and receive equal, so this
 			// stands for both.
-			object t = GetSocketOption(System.Net.Sockets.SocketOptionLevel.Socket, System.Net.Sockets.SocketOptionName.SendTimeout);
-			return Convert.ToInt32(t);
+			return Convert.ToInt32(GetSocketOption(System.Net.Sockets.SocketOptionLevel.Socket, System.Net.Sockets.SocketOptionName.SendTimeout));
 		}
 
 		public bool IsConnected()
@@ -138,38 +137,37 @@ namespace MimeVex.Mail.Imap
 			Close();
 		}
 
-		int IIMAPSSL.Receive(byte[] buffer1, int num1, System.Net.Sockets.SocketFlags flags1)
+		int IIMAPSSL.Receive(byte[] buffer, int size, System.Net.Sockets.SocketFlags flags)
 		{
-			return Receive(buffer1, num1, flags1);
+			return Receive(buffer, size, flags);
 		}
 
-		void IIMAPSSL.Shutdown(System.Net.Sockets.SocketShutdown shutdown1)
+		void IIMAPSSL.Shutdown(System.Net.Sockets.SocketShutdown how)
 		{
-			Shutdown(shutdown1);
+			Shutdown(how);
 		}
 
 		/// <summary>
-		/// Reads one reply, which may span several lines, into a and returns 0; b only sizes the
-		/// buffer, for example b = 100 reserves 150 chars.
+		/// Reads one reply, which may span several lines, into str and returns 0; size only sizes the
+		/// buffer, for example size = 100 reserves 150 chars.
 		/// </summary>
-		public int recv(ref System.String a, int b)
+		public int recv(ref System.String str, int size)
 		{
 			if (!Connected)
 				throw new IMAP4InnerException("Socket not connected. Either you did not call connect or the connection was closed.");
 
 			try
 			{
-				System.Text.StringBuilder sb = new System.Text.StringBuilder((int)(b * 1.5));
+				System.Text.StringBuilder sb = new System.Text.StringBuilder((int)(size * 1.5));
 				// The connection's one reader, with the default UTF-8 decoding, unlike getReader.
-				System.IO.StreamReader br = reader_;
-				System.String line = br.ReadLine();
+				System.String line = reader_.ReadLine();
 
 				// if the buffer is empty or just a line feed or return retry
 				if (line == null) throw new IMAP4InnerException("Error receiving data from socket. ");
 				// One leading empty line is skipped; a second empty line is taken as the final
 				// line.
 				if (line.Length <= 0)
-					line = br.ReadLine();
+					line = reader_.ReadLine();
 				do	// do-while
 				{
 					sb.Append(line);
@@ -178,15 +176,15 @@ namespace MimeVex.Mail.Imap
 					// is there more?
 					if (line.Length <= 3 || line.Substring(3, 1) != "-")
 					{
-						a = sb.ToString();		// reached the end, so update a
+						str = sb.ToString();		// reached the end, so update str
 						if (logger_ != null)
-							logger_(a);
+							logger_(str);
 						return(0);
 					}
 
 					// A null here, caused by the connection closing mid-reply, makes line.Length
 					// throw; the catch below turns that into IMAP4InnerException.
-					line = br.ReadLine();
+					line = reader_.ReadLine();
 				}
 				while (true);
 			}
@@ -201,22 +199,22 @@ namespace MimeVex.Mail.Imap
 		/// <summary>
 		/// ASCII encoding replaces any character above 127 with '?'.
 		/// </summary>
-		public long send (System.String a, bool bLog)
+		public long send (System.String str, bool log)
 		{
 			//call another version of this method with the default encoding
-			return send (a, bLog, System.Text.Encoding.ASCII);
+			return send (str, log, System.Text.Encoding.ASCII);
 		}
 		
 		/// <summary>
 		/// Unlike the string overloads, this does not check Connected and rethrows the raw socket
 		/// exception.
 		/// </summary>
-		public long send(byte[] a, int b)
+		public long send(byte[] bytes, int size)
 		{
 			//send the bytes and bubble up any exception
 			try
 			{
-				return Send(a, b, System.Net.Sockets.SocketFlags.None);
+				return Send(bytes, size, System.Net.Sockets.SocketFlags.None);
 			}
 			catch (System.Exception e)
 			{
@@ -226,7 +224,7 @@ namespace MimeVex.Mail.Imap
 			}
 		}
 		
-		public long send(System.String a, bool bLog, System.Text.Encoding charSet)
+		public long send(System.String str, bool log, System.Text.Encoding charSet)
 		{
 			if (!Connected)
 				throw new IMAP4InnerException("Socket not connected. Either you did not call connect or the connection was closed.");
@@ -234,13 +232,13 @@ namespace MimeVex.Mail.Imap
 			try
 			{
 				//use the input encoding
-				byte[] buffer = charSet.GetBytes(a.ToCharArray());
+				byte[] buffer = charSet.GetBytes(str.ToCharArray());
 
 				//write the data
 				if (logger_ != null)
 				{ 
-					// bLog lets callers keep sensitive commands such as passwords out of the log.
-					if (bLog) logger_(a);
+					// log lets callers keep sensitive commands such as passwords out of the log.
+					if (log) logger_(str);
 				}
 
 				// Socket.Send may return fewer bytes than buffer.Length; the count is returned as

@@ -147,9 +147,9 @@ namespace MimeVex.Mail.Smtp
     }
     private bool isIpAddress(string name)
     {
-      for (int i1 = 0; i1 != name.Length; i1++)
+      for (int i = 0; i != name.Length; i++)
       {
-        if (char.IsLetter(name, i1) && (name[i1] != '.'))
+        if (char.IsLetter(name, i) && (name[i] != '.'))
         {
           return false;
         }
@@ -163,33 +163,30 @@ namespace MimeVex.Mail.Smtp
       base.Close();
     }
 
-    int ISMTPTransport.Receive(byte[] buffer1, int num1, SocketFlags flags1) 
+    int ISMTPTransport.Receive(byte[] buffer, int size, SocketFlags flags) 
     { 
-      return base.Receive(buffer1, num1, flags1); 
+      return base.Receive(buffer, size, flags); 
     }
 
-    void ISMTPTransport.Shutdown(SocketShutdown shutdown1) 
+    void ISMTPTransport.Shutdown(SocketShutdown how) 
     { 
-      base.Shutdown(shutdown1); 
+      base.Shutdown(how); 
     }
 
-    public int recv(ref string a, int b)
+    public int recv(ref string str, int size)
     {
       if( Connected != true )
       {
         throw new SMTPInnerException("Socket not connected. Either you did not call connect or the connection was closed.");
       }
 
-      StreamReader ns = null;
       try
       {
         // create a small buffer to allow for crlf's
-        StringBuilder sb = new StringBuilder( (int)(b * 1.5) );
-
-        ns = reader_;
+        StringBuilder sb = new StringBuilder( (int)(size * 1.5) );
 
         // read in data line by line.
-        string line = ns.ReadLine();
+        string line = reader_.ReadLine();
         if( line == null )
         {
           throw new SMTPInnerException("Error receiving data from socket. ");
@@ -198,7 +195,7 @@ namespace MimeVex.Mail.Smtp
         // check for preinitial crlf
         if( line.Length <= 0 )
         {
-          line = ns.ReadLine();
+          line = reader_.ReadLine();
         }
 
         while( true )
@@ -210,14 +207,14 @@ namespace MimeVex.Mail.Smtp
           if( (line.Length > 3) && (line.Substring(3, 1) == "-") )
           {
             // get next line
-            line = ns.ReadLine();
+            line = reader_.ReadLine();
           }
           else // we are done
           { 
-            a = sb.ToString();
+            str = sb.ToString();
             if( logger_ != null )
             {
-              logger_( a );
+              logger_( str );
             }
 
             break;
@@ -238,17 +235,17 @@ namespace MimeVex.Mail.Smtp
     }
 
 
-    public long send( string a, bool b )
+    public long send( string str, bool log )
     {
-      return send( a, b, System.Text.Encoding.ASCII );
+      return send( str, log, System.Text.Encoding.ASCII );
     }
 
-    public long send( byte[] a, int b)
+    public long send( byte[] bytes, int size)
     {
       try 
       {
         // write it
-        return Send(a, b, 0);
+        return Send(bytes, size, 0);
       }
       catch( Exception e )
       {
@@ -261,7 +258,7 @@ namespace MimeVex.Mail.Smtp
       }    
     }
     
-    public long send(string a, bool bLog, Encoding c)
+    public long send(string str, bool log, Encoding encoding)
     {
       if( Connected != true )
       {
@@ -271,10 +268,10 @@ namespace MimeVex.Mail.Smtp
       try 
       {
         // get the bytes
-        byte[] bar = c.GetBytes(a.ToCharArray());
+        byte[] bar = encoding.GetBytes(str.ToCharArray());
         if( logger_ != null )
         {
-          if( bLog == true ) logger_(a);
+          if( log == true ) logger_(str);
         }
 
         // write it
