@@ -71,14 +71,14 @@ namespace MimeVex.Common.Dns
         {
             // Masks 15, 7 and 1 take four, three and one bit. Together they fill exactly 16 bits,
             // so flags.Data fits the ushort written by ToByteArray.
-            responseCode = BitVector32.CreateSection((short)15);
-            z = BitVector32.CreateSection((short)7, responseCode);
-            recursionAvailable = BitVector32.CreateSection((short)1, z);
-            recursionDesired = BitVector32.CreateSection((short)1, recursionAvailable);
-            truncation = BitVector32.CreateSection((short)1, recursionDesired);
-            authoritativeAnswer = BitVector32.CreateSection((short)1, truncation);
-            opCode = BitVector32.CreateSection((short)15, authoritativeAnswer);
-            response = BitVector32.CreateSection((short)1, opCode);
+            responseCode = BitVector32.CreateSection(15);
+            z = BitVector32.CreateSection(7, responseCode);
+            recursionAvailable = BitVector32.CreateSection(1, z);
+            recursionDesired = BitVector32.CreateSection(1, recursionAvailable);
+            truncation = BitVector32.CreateSection(1, recursionDesired);
+            authoritativeAnswer = BitVector32.CreateSection(1, truncation);
+            opCode = BitVector32.CreateSection(15, authoritativeAnswer);
+            response = BitVector32.CreateSection(1, opCode);
         }
         /// <summary>
         /// All flags start at zero: a request with opcode 0, no recursion desired and rcode 0.
@@ -142,29 +142,29 @@ namespace MimeVex.Common.Dns
             // The length starts at the header size and grows by each piece. For example, one
             // 21-byte question and no records gives a 33-byte buffer.
             int length = DnsMessage.DnsHeaderLength;
-            byte[][] array = new byte[this.dnsQuestions.Count][];
+            byte[][] questionBytes = new byte[this.dnsQuestions.Count][];
             for (int i = 0; i < this.dnsQuestions.Count; i++)
             {
-                array[i] = ((DnsQuestion)this.dnsQuestions[i]).ToByteArray();
-                length += array[i].Length;
+                questionBytes[i] = ((DnsQuestion)this.dnsQuestions[i]).ToByteArray();
+                length += questionBytes[i].Length;
             }
-            byte[][] array2 = new byte[this.answerResourceRecords.Count][];
+            byte[][] answerBytes = new byte[this.answerResourceRecords.Count][];
             for (int i = 0; i < this.answerResourceRecords.Count; i++)
             {
-                array2[i] = ((ResourceRecord)this.answerResourceRecords[i]).ToByteArray();
-                length += array2[i].Length;
+                answerBytes[i] = ((ResourceRecord)this.answerResourceRecords[i]).ToByteArray();
+                length += answerBytes[i].Length;
             }
-            byte[][] array3 = new byte[this.authorityResourceRecords.Count][];
+            byte[][] authorityBytes = new byte[this.authorityResourceRecords.Count][];
             for (int i = 0; i < this.authorityResourceRecords.Count; i++)
             {
-                array3[i] = ((ResourceRecord)this.authorityResourceRecords[i]).ToByteArray();
-                length += array3[i].Length;
+                authorityBytes[i] = ((ResourceRecord)this.authorityResourceRecords[i]).ToByteArray();
+                length += authorityBytes[i].Length;
             }
-            byte[][] array4 = new byte[this.additionalResourceRecords.Count][];
+            byte[][] additionalBytes = new byte[this.additionalResourceRecords.Count][];
             for (int i = 0; i < this.additionalResourceRecords.Count; i++)
             {
-                array4[i] = ((ResourceRecord)this.additionalResourceRecords[i]).ToByteArray();
-                length += array4[i].Length;
+                additionalBytes[i] = ((ResourceRecord)this.additionalResourceRecords[i]).ToByteArray();
+                length += additionalBytes[i].Length;
             }
             byte[] buffer = new byte[length];
             Stream stream = new MemoryStream(buffer);
@@ -182,19 +182,19 @@ namespace MimeVex.Common.Dns
             BigEndian.Write(bw, (ushort)this.additionalResourceRecords.Count);
             // Bodies must follow the same section order as the counts above, or a reader pairs
             // counts with the wrong records.
-            foreach (byte[] writeValue in array)
+            foreach (byte[] writeValue in questionBytes)
             {
                 bw.Write(writeValue);
             }
-            foreach (byte[] writeValue in array2)
+            foreach (byte[] writeValue in answerBytes)
             {
                 bw.Write(writeValue);
             }
-            foreach (byte[] writeValue in array3)
+            foreach (byte[] writeValue in authorityBytes)
             {
                 bw.Write(writeValue);
             }
-            foreach (byte[] writeValue in array4)
+            foreach (byte[] writeValue in additionalBytes)
             {
                 bw.Write(writeValue);
             }

@@ -9,7 +9,6 @@ namespace MimeVex.Common.Dns
     /// </summary>
     public class MINFORecord : ResourceRecord
     {
-        private const int PreferenceLength = 2;
         private DnsName errorMailboxName;
         private DnsName responsibleMailboxName;
         /// <summary>

@@ -371,7 +371,7 @@ namespace MimeVex.Common.EmailChecker {
 					bool result=IsGoodResponse(s);
 					
 					transcript.Append(QuitCommand);
-					EmailChecker.Trace("Sending: QUIT\r\n");
+					EmailChecker.Trace("Sending: "+QuitCommand);
 					byte[] quitBytes=Encoding.ASCII.GetBytes(QuitCommand);
 					socket.Send(quitBytes);
 

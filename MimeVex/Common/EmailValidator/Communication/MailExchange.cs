@@ -27,7 +27,7 @@ namespace MimeVex.Common.EmailValidator.Communication
 		internal override int unpack(byte[] data, int Position, int len, MimeVex.Common.EmailValidator.Dns.Message message)
 		{
 			// Preference is a 16-bit big-endian value; bytes 0x00 0x0A give 10.
-			preference = ((int)(data[Position++] & 0xFF) << 8) |
+			preference = ((data[Position++] & 0xFF) << 8) |
 						(data[Position++] & 0xFF);
 
 			StringBuilder	name=new StringBuilder();
