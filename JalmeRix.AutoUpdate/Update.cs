@@ -205,11 +205,9 @@ namespace JalmeRix.AutoUpdate
                     p.StartInfo.UseShellExecute = false;
                     p.EnableRaisingEvents = true;
                     p.Start();
-                    System.IO.StreamReader strmResult = p.StandardOutput;
-
                     // ReadToEnd blocks until the tool closes its output. The run only counts as
                     // successful if that output contains "已完成".
-                    string strInfo = strmResult.ReadToEnd();
+                    string strInfo = p.StandardOutput.ReadToEnd();
                     if (strInfo.IndexOf("已完成") == -1)
                     {
                         throw new Exception("自动更新文件执行失败：\n" + strInfo);
