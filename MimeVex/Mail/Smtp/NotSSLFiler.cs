@@ -49,7 +49,7 @@ namespace MimeVex.Mail.Smtp
       }
     }
 
-    public long connect(string s, int i)
+    public long connect(string server, int port)
     {
       return 0;
     }
@@ -84,31 +84,31 @@ namespace MimeVex.Mail.Smtp
       return 0;
     }
     
-    public int Receive(byte[] b, int i, SocketFlags s)
+    public int Receive(byte[] buffer, int size, SocketFlags flags)
     {
       return 0;
     }
     
-    public int recv(ref string str, int i)
+    public int recv(ref string str, int size)
     {
       str = "";
       return 0;
     }
     
-    public long send(byte[] bytes, int num)
+    public long send(byte[] bytes, int size)
     {
       Flush(); // text written before goes first
-      stream_.Write(bytes, 0, num);
+      stream_.Write(bytes, 0, size);
       return 0;
     }
     
-    public long send(string str, bool b)
+    public long send(string str, bool log)
     {
       writer_.Write( str );
       return 0;
     }
     
-    public long send(string str, bool b, Encoding encoding)
+    public long send(string str, bool log, Encoding encoding)
     {
       byte[] bData = encoding.GetBytes( str );
  
@@ -137,15 +137,15 @@ namespace MimeVex.Mail.Smtp
       return 0;
     }
     
-    public void SetTimeoutValue(int i)
+    public void SetTimeoutValue(int t)
     {
     }
     
-    public void SetWriteToLog( object o )
+    public void SetWriteToLog( object log )
     {
     }
 
-    public void Shutdown( SocketShutdown s )
+    public void Shutdown( SocketShutdown how )
     {
     }
     

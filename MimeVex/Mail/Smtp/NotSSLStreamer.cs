@@ -41,7 +41,7 @@ namespace MimeVex.Mail.Smtp
     {
     }
 
-    public long connect(string str, int port)
+    public long connect(string server, int port)
     {
       return 0;
     }
@@ -70,18 +70,18 @@ namespace MimeVex.Mail.Smtp
       this.Close();
     }
     
-    public int Receive(byte[] bytes, int num, SocketFlags flags)
+    public int Receive(byte[] buffer, int size, SocketFlags flags)
     {
       return 0;
     }
     
-    public int recv(ref string str, int num)
+    public int recv(ref string str, int size)
     {
       str = null;
       return 0;
     }
     
-    public long send( string str, bool b )
+    public long send( string str, bool log )
     {
       byte[] bData = encoding_.GetBytes( str );
  
@@ -90,13 +90,13 @@ namespace MimeVex.Mail.Smtp
       return 0;
     }
 
-    public long send(byte[] bytes, int num)
+    public long send(byte[] bytes, int size)
     {
-      stream_.Write( bytes, 0, num );
+      stream_.Write( bytes, 0, size );
       return 0;
     }
     
-    public long send(string str, bool b, Encoding encoding)
+    public long send(string str, bool log, Encoding encoding)
     {
       byte[] bData = encoding.GetBytes( str );
  
@@ -105,20 +105,20 @@ namespace MimeVex.Mail.Smtp
       return 0;
     }
     
-    public void SetStream( Stream s )
+    public void SetStream( Stream stream )
     {
-      stream_ = s;
+      stream_ = stream;
     }
 
     public void SetTimeoutValue( int t )
     {
     }
     
-    public void SetWriteToLog( object o )
+    public void SetWriteToLog( object log )
     {
     }
 
-    public void Shutdown(SocketShutdown s)
+    public void Shutdown(SocketShutdown how)
     {
     }
     
