@@ -260,10 +260,10 @@ namespace MimeVex.Mail.Imap
 			SetSocketOption(System.Net.Sockets.SocketOptionLevel.Socket, System.Net.Sockets.SocketOptionName.SendTimeout, t);
 		}
 
-		public void SetWriteToLog(System.Object l)
+		public void SetWriteToLog(System.Object log)
 		{
-			// The cast throws InvalidCastException unless l is a WriteToLog delegate or null.
-			logger_ = (WriteToLog)l;
+			// The cast throws InvalidCastException unless log is a WriteToLog delegate or null.
+			logger_ = (WriteToLog)log;
 		}
 
 		public bool StartedTLS()

@@ -294,9 +294,9 @@ namespace MimeVex.Mail.Smtp
       SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.SendTimeout, t);
     }
     
-    public void SetWriteToLog( object l )
+    public void SetWriteToLog( object log )
     {
-      logger_ = (WriteToLog)l;
+      logger_ = (WriteToLog)log;
     }
 
     public bool StartedTLS()
